@@ -81,6 +81,32 @@ public abstract class PlugInTest : IDisposable
 		return (T)form.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
 	}
 
+	protected static string[] Items(object form, string combo)
+	{
+		return Control<System.Windows.Forms.ComboBox>(form, combo).Items.Cast<object>().Select(item => item.ToString()).ToArray();
+	}
+
+	/// <summary>Picks the item with this text as a user would; null leaves the box as it is.</summary>
+	protected static void Pick(object form, string combo, string text)
+	{
+		var box = Control<System.Windows.Forms.ComboBox>(form, combo);
+		if (text != null)
+		{
+			box.SelectedIndex = box.FindStringExact(text);
+		}
+	}
+
+	protected static void Click(object form, string button)
+	{
+		Control<System.Windows.Forms.Button>(form, button).PerformClick();
+	}
+
+	protected static long[] Surfaces(TBConnection connection, string where)
+	{
+		return Rows(connection, "select distinct FID_SURFACE from TB_SURFACE_DEF where " + where + " order by 1", "FID_SURFACE")
+			.Select(row => (long)row[0]).ToArray();
+	}
+
 	/// <summary>The FID_SURFACE values of the rows that the report preview wrote.</summary>
 	protected List<long> ReportedSurfaces()
 	{

@@ -33,7 +33,7 @@ public class ExampleHost
 			}
 			else if (args[i] == "--select")
 			{
-				selected.AddRange(args[++i].Split(',').Select(long.Parse));
+				selected.AddRange(args[++i].Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(long.Parse));
 			}
 			else
 			{
