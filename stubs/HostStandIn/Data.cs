@@ -44,6 +44,22 @@ namespace Autodesk.Map.IM.Data
 			Sqlite.Dispose();
 		}
 
+		/// <summary>One object per ID: made once from the row that the SQL finds for the ID, null while there is none.</summary>
+		internal T LoadOnce<T>(Dictionary<long, T> loaded, long id, string sql, Func<Dictionary<string, object>, T> create) where T : class
+		{
+			T item;
+			if (!loaded.TryGetValue(id, out item))
+			{
+				var rows = Query(sql, id);
+				if (rows.Count == 0)
+				{
+					return null;
+				}
+				loaded[id] = item = create(rows[0]);
+			}
+			return item;
+		}
+
 		/// <summary>Runs SQL with positional ? values; each row comes back keyed by column name in any case.</summary>
 		internal List<Dictionary<string, object>> Query(string sql, params object[] values)
 		{
@@ -78,20 +94,7 @@ namespace Autodesk.Map.IM.Data
 
 		public FeatureClass this[long id]
 		{
-			get
-			{
-				FeatureClass featureClass;
-				if (!loaded.TryGetValue(id, out featureClass))
-				{
-					var rows = connection.Query("select * from TB_FEATURE_CLASS where ID = ?", id);
-					if (rows.Count == 0)
-					{
-						return null;
-					}
-					loaded[id] = featureClass = new FeatureClass(connection, rows[0]);
-				}
-				return featureClass;
-			}
+			get { return connection.LoadOnce(loaded, id, "select * from TB_FEATURE_CLASS where ID = ?", row => new FeatureClass(connection, row)); }
 		}
 	}
 
@@ -445,20 +448,7 @@ namespace Autodesk.Map.IM.Data.Jobs3
 
 		public Job this[long id]
 		{
-			get
-			{
-				Job job;
-				if (!loaded.TryGetValue(id, out job))
-				{
-					var rows = connection.Query("select NAME from TB_JOB where ID = ?", id);
-					if (rows.Count == 0)
-					{
-						return null;
-					}
-					loaded[id] = job = new Job(connection, id, rows[0]["NAME"].ToString());
-				}
-				return job;
-			}
+			get { return connection.LoadOnce(loaded, id, "select NAME from TB_JOB where ID = ?", row => new Job(connection, id, row["NAME"].ToString())); }
 		}
 
 		public bool Contains(long id)
