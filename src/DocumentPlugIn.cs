@@ -20,8 +20,8 @@ namespace Autodesk.Map.IM.Reports.SurfaceDefinition
 		/// </summary>
 		public static string TB_SURFACE_DEF_TABLE = "TB_SURFACE_DEF";
 		public static string TB_SURFACE_CONFIG_TABLE = "TB_SURFACE_CONFIG";
-		internal static SurfaceSelection FormSurfaceSelection = null;
-        internal static SurfaceSelectionWeb FormSurfaceSelectionWeb = null;
+		internal SurfaceSelection FormSurfaceSelection = null;
+        internal SurfaceSelectionWeb FormSurfaceSelectionWeb = null;
 
 		public ToolBarButton ReportSurfaceDefToolBarButton = new ToolBarButton();
 
@@ -76,8 +76,8 @@ namespace Autodesk.Map.IM.Reports.SurfaceDefinition
 		}
 					
 		/// <summary>
-		/// Only one dialog per kind is kept; a closed or disposed form is rebuilt, otherwise the
-		/// open one is shown again.
+		/// Only one dialog per kind is kept for this plug-in's document; a closed or disposed form
+		/// is rebuilt, otherwise the open one is shown again.
 		/// </summary>
 		private void ShowDialog(Document doc)
 		{

@@ -14,7 +14,7 @@ public class DesktopDialogTests : PlugInTest
 	private SurfaceSelection OpenDialog()
 	{
 		Host.OpenDialog();
-		return DocumentPlugIn.FormSurfaceSelection;
+		return Host.PlugIn.FormSurfaceSelection;
 	}
 
 	[Fact]
@@ -24,9 +24,14 @@ public class DesktopDialogTests : PlugInTest
 		SurfaceSelection dialog = OpenDialog();
 		Assert.True(dialog.Visible);
 		Assert.Same(dialog, OpenDialog());
+		var second = new DocumentPlugIn();
+		new Document("second", Host.Application, NewConnection("")).Attach(second);
+		((CommandRegistryService)Host.Application.Services.GetService(typeof(ICommandRegistry))).Run("TBLINEREPORTOPEN", "second");
+		Assert.Empty(Items(second.FormSurfaceSelection, "cmbLines"));
 
 		Host.Document.Close();
 		Assert.True(dialog.IsDisposed);
+		Assert.True(second.FormSurfaceSelection.IsDisposed);
 		Host.OpenDialog();
 		Assert.Contains("Command TBLINEREPORTOPEN is not registered", Output.ToString());
 		Host = null;

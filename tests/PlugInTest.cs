@@ -118,15 +118,15 @@ public abstract class PlugInTest : IDisposable
 
 	public void Dispose()
 	{
-		foreach (System.Windows.Forms.Form form in new System.Windows.Forms.Form[] { DocumentPlugIn.FormSurfaceSelection, DocumentPlugIn.FormSurfaceSelectionWeb })
-		{
-			if (form != null && !form.IsDisposed)
-			{
-				form.Close();
-			}
-		}
 		if (Host != null)
 		{
+			foreach (System.Windows.Forms.Form form in new System.Windows.Forms.Form[] { Host.PlugIn.FormSurfaceSelection, Host.PlugIn.FormSurfaceSelectionWeb })
+			{
+				if (form != null && !form.IsDisposed)
+				{
+					form.Close();
+				}
+			}
 			Host.Document.Close();
 		}
 		Console.SetOut(console);

@@ -12,7 +12,7 @@ public class WebDialogTests : PlugInTest
 		StartHost(new[] { "--server" }.Concat(options).ToArray());
 		Execute(Host.Document.Connection, sql);
 		Host.OpenDialog();
-		return DocumentPlugIn.FormSurfaceSelectionWeb;
+		return Host.PlugIn.FormSurfaceSelectionWeb;
 	}
 
 	[Fact]
@@ -29,12 +29,17 @@ public class WebDialogTests : PlugInTest
 		Assert.True(Control<System.Windows.Forms.Button>(dialog, "btnSelectSurface").Enabled);
 		Click(dialog, "bntHelp");
 		Assert.Contains("Help: " + Resources.help_SurfaceSelection, Output.ToString());
+		var second = new DocumentPlugIn();
+		new Autodesk.Map.IM.Forms.Document("second", Host.Application, NewConnection("")).Attach(second);
+		second.ReportSurfaceDefToolBarButton.PerformClick();
+		Assert.Empty(Items(second.FormSurfaceSelectionWeb, "cmbLines"));
+		second.FormSurfaceSelectionWeb.Close();
 		Click(dialog, "btnCancel");
 		Assert.True(dialog.IsDisposed);
 
 		Execute(Host.Document.Connection, "DELETE FROM TB_JOB; DELETE FROM TB_REPORT");
 		Host.OpenDialog();
-		dialog = DocumentPlugIn.FormSurfaceSelectionWeb;
+		dialog = Host.PlugIn.FormSurfaceSelectionWeb;
 		Assert.False(Control<System.Windows.Forms.ComboBox>(dialog, "cmbJobs").Enabled);
 		Assert.False(Control<System.Windows.Forms.Button>(dialog, "btnSelectSurface").Enabled);
 	}
@@ -74,7 +79,7 @@ public class WebDialogTests : PlugInTest
 			Pick(dialog, "cmbReport", report);
 			Click(dialog, "btnSelectSurface");
 			Host.OpenDialog();
-			dialog = DocumentPlugIn.FormSurfaceSelectionWeb;
+			dialog = Host.PlugIn.FormSurfaceSelectionWeb;
 		}
 
 		string[] messages = Output.ToString().Split(new[] { ProductName() + ": " }, System.StringSplitOptions.None).Skip(1).ToArray();

@@ -18,6 +18,7 @@ public class ExampleHost
 {
 	public Application Application { get; private set; }
 	public Document Document { get; private set; }
+	public Autodesk.Map.IM.Reports.SurfaceDefinition.DocumentPlugIn PlugIn { get; private set; }
 
 	/// <summary>Usage: database [--server] [--select FID,FID...] [script.sql ...]</summary>
 	public static ExampleHost Start(string[] args)
@@ -49,10 +50,10 @@ public class ExampleHost
 				command.ExecuteNonQuery();
 			}
 		}
-		var host = new ExampleHost { Application = new Application() };
+		var host = new ExampleHost { Application = new Application(), PlugIn = new Autodesk.Map.IM.Reports.SurfaceDefinition.DocumentPlugIn() };
 		host.Document = new Document(Path.GetFileNameWithoutExtension(args[0]), host.Application, connection);
 		host.Document.Map.Selection = SelectedFeatures(connection, selected);
-		host.Document.Attach(new Autodesk.Map.IM.Reports.SurfaceDefinition.DocumentPlugIn());
+		host.Document.Attach(host.PlugIn);
 		return host;
 	}
 
