@@ -46,7 +46,7 @@ namespace Autodesk.Map.IM.Reports.SurfaceDefinition
 			this.cmbJobs = new Forms.ComboBox();
 			this.cmbReport = new Forms.ComboBox();
 			this.label1 = new Forms.Label();
-			this.bntHelp = new Forms.Button();
+			this.btnHelp = new Forms.Button();
 			// 
 			// btnSelectSurface
 			// 
@@ -86,10 +86,10 @@ namespace Autodesk.Map.IM.Reports.SurfaceDefinition
 			// 
 			resources.ApplyResources(this.label1, "label1");
 			// 
-			// bntHelp
+			// btnHelp
 			// 
-			resources.ApplyResources(this.bntHelp, "bntHelp");
-			this.bntHelp.Click += new EventHandler(this.bntHelp_Click);
+			resources.ApplyResources(this.btnHelp, "btnHelp");
+			this.btnHelp.Click += new EventHandler(this.btnHelp_Click);
 			// 
 			// SurfaceSelectionWeb
 			// 
@@ -103,7 +103,7 @@ namespace Autodesk.Map.IM.Reports.SurfaceDefinition
 			this.Controls.Add(cmbJobs);
 			this.Controls.Add(cmbReport);
 			this.Controls.Add(label1);
-			this.Controls.Add(bntHelp);
+			this.Controls.Add(btnHelp);
 			resources.ApplyResources(this, "$this");
 			this.Load += new EventHandler(SurfaceSelection_Load);
 
@@ -124,7 +124,7 @@ namespace Autodesk.Map.IM.Reports.SurfaceDefinition
 		private Label label1;
 		private ComboBox cmbReport;
  
-		private Button bntHelp;
+		private Button btnHelp;
 
 		#endregion
 
@@ -146,7 +146,7 @@ namespace Autodesk.Map.IM.Reports.SurfaceDefinition
 			string selectedLineName = "";
 			long selectedLineFClassID = 0;
   
-					// item is selcted  
+			// item is selected
 			if (cmbLines.Items.SelectedItem != null)
 			{
 				// the selected line ItemString  
@@ -161,7 +161,7 @@ namespace Autodesk.Map.IM.Reports.SurfaceDefinition
 
 			if (cmbJobs.Items.SelectedItem != null)
 			{
-					// item is selcted  
+				// item is selected
 				if (mDoc.Connection.SupportsJobs)
 				{
 					selectedJob = ((cmbItemJob)cmbJobs.Items.SelectedItem).Job; 
@@ -223,7 +223,7 @@ namespace Autodesk.Map.IM.Reports.SurfaceDefinition
 				this.Application.Interaction(chooseFeature, fc);
 				// The interaction only collects the map selection; the calculation is queued to
 				// run after it, so features is filled before calculateAndShowReport reads it.
-				this.Application.Continue(caluclateAndShowReport, fc);
+				this.Application.Continue(calculateAndShowReport, fc);
 
 			}
 		}
@@ -264,7 +264,7 @@ namespace Autodesk.Map.IM.Reports.SurfaceDefinition
 					{
 						fids += feat.FID.ToString() + ",";
 
-						// remove old Points calculations and inster new
+						// remove old point calculations and insert new ones
 						using (Command cmd = new Command("delete from " + 
 							DocumentPlugIn.TB_SURFACE_DEF_TABLE + " where fid_surface = " + 
 							feat.FID.ToString(), mDoc.Connection))
@@ -358,17 +358,17 @@ namespace Autodesk.Map.IM.Reports.SurfaceDefinition
 				}
 			}
 		}
-		private void caluclateAndShowReport(object sender, InteractionEventArgs e)
+		private void calculateAndShowReport(object sender, InteractionEventArgs e)
 		{
 			FeatureClass fc = e.Data as FeatureClass;
 			calculateAndShowReport(fc);
 		}
 
 
-		// Form is loaded lill list with avaiable congfigs
+		// Form is loaded: fill the list with the available configurations
 		private void SurfaceSelection_Load(object sender, EventArgs e)
 		{
-			// Lines avaiable for surface == all lines in Config table 
+			// Lines available for surface == all lines in Config table
 			string query = "select f_class_id, name from " + DocumentPlugIn.TB_SURFACE_CONFIG_TABLE;
 
 			using (Command command = new Command(query, mDoc.Connection))
@@ -377,7 +377,7 @@ namespace Autodesk.Map.IM.Reports.SurfaceDefinition
 				{
 					while (reader.Read())
 					{
-						cmbLines.Items.Add(new cmbItemLine(((object)reader["Name"]).ToString(), Convert.ToInt64(reader["f_class_id"])));
+						cmbLines.Items.Add(new cmbItemLine(reader["Name"].ToString(), Convert.ToInt64(reader["f_class_id"])));
 
 					}
 				}
@@ -435,7 +435,7 @@ namespace Autodesk.Map.IM.Reports.SurfaceDefinition
 			Close();
 		}
 
-		private void bntHelp_Click(object sender, EventArgs e)
+		private void btnHelp_Click(object sender, EventArgs e)
 		{
 			this.Application.ShowHelp(Properties.Resources.help_SurfaceSelection);
 		}

@@ -27,7 +27,7 @@ public class WebDialogTests : PlugInTest
 		Assert.Equal(new[] { "A first report", "Surface definition" }, Items(dialog, "cmbReport"));
 		Assert.True(Control<System.Windows.Forms.ComboBox>(dialog, "cmbJobs").Enabled);
 		Assert.True(Control<System.Windows.Forms.Button>(dialog, "btnSelectSurface").Enabled);
-		Click(dialog, "bntHelp");
+		Click(dialog, "btnHelp");
 		Assert.Contains("Help: " + Resources.help_SurfaceSelection, Output.ToString());
 		var second = new DocumentPlugIn();
 		new Autodesk.Map.IM.Forms.Document("second", Host.Application, NewConnection("")).Attach(second);
