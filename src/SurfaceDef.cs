@@ -247,8 +247,7 @@ namespace  Autodesk.Map.IM.Reports.SurfaceDefinition
 		private double CalculatePureAzimuth(Point p1, Point p2)
 		{
 			Vector2D v = new Vector2D(p1.ToPoint2D(),p2.ToPoint2D());
-			double ang = v.Direction;
-			return ang;
+			return v.Direction;
 		}
 
 		/// <summary>
@@ -271,9 +270,9 @@ namespace  Autodesk.Map.IM.Reports.SurfaceDefinition
 				// FID; others use the spatial query service on the geometry.
 				if(pointFC.Dimensions == 2)
 				{
-					QTable c1 = new QTable(pointFC,"p");
-					QTable c2 = new QTable(mFeature.FeatureClass.Name);
-					foreach(Autodesk.Map.IM.Data.Feature pointFeature in pointFC.GetFeatures(c1,new QTable[]{c2},Condition.AnyInteract(new QField(c1,"GEOM"),new QField(c2,"GEOM"))& new QField(c2,"FID")== mFeature.FID))
+					QTable pointTable = new QTable(pointFC,"p");
+					QTable surfaceTable = new QTable(mFeature.FeatureClass.Name);
+					foreach(Autodesk.Map.IM.Data.Feature pointFeature in pointFC.GetFeatures(pointTable,new QTable[]{surfaceTable},Condition.AnyInteract(new QField(pointTable,"GEOM"),new QField(surfaceTable,"GEOM"))& new QField(surfaceTable,"FID")== mFeature.FID))
 					{
 						mArrayPointFeatures.Add(pointFeature);
 					}

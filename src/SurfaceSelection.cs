@@ -226,7 +226,7 @@ namespace Autodesk.Map.IM.Reports.SurfaceDefinition
 		{
 			FeatureList surfaceFeaturesSelected = new FeatureList();
 			Autodesk.Map.IM.Data.Jobs3.Job job = null;
-			System.String Line = "";
+			System.String lineName = "";
 			long fClassIDLine = 0;
 			// A closed connection leaves nothing to query, so the dialog simply closes.
 			if (!this.mDoc.Connection.IsOpen)
@@ -237,7 +237,7 @@ namespace Autodesk.Map.IM.Reports.SurfaceDefinition
 
 			if (cmbLines.SelectedItem != null)
 			{
-				Line = ((cmbItemLine)this.cmbLines.SelectedItem).ConfigName;
+				lineName = ((cmbItemLine)this.cmbLines.SelectedItem).ConfigName;
 				fClassIDLine = ((cmbItemLine)this.cmbLines.SelectedItem).FClassID;
 			}
 			else return;
@@ -250,7 +250,7 @@ namespace Autodesk.Map.IM.Reports.SurfaceDefinition
 			// Loads the point feature classes for the chosen configuration into
 			// CommonSurfaceSelection.mArrayPointFeatureClasses, which the surface calculations
 			// below read. A false result aborts without closing.
-			if (!CommonSurfaceSelection.GetPointFeatureClasses(Line, this.mDoc))
+			if (!CommonSurfaceSelection.GetPointFeatureClasses(lineName, this.mDoc))
 			{
 				return;
 			}
@@ -284,13 +284,13 @@ namespace Autodesk.Map.IM.Reports.SurfaceDefinition
 				// buffer.
 				if (fLine.Dimensions == 2)
 				{
-					Autodesk.Map.IM.Data.DAL.Queries.QTable tableFA = new Autodesk.Map.IM.Data.DAL.Queries.QTable(fLine, "f");
-					Autodesk.Map.IM.Data.DAL.Queries.QTable tableFB = new Autodesk.Map.IM.Data.DAL.Queries.QTable("TB_JOB_PERIMETER", "p");
-					foreach (Feature feature in fLine.GetFeatures(tableFA, new Autodesk.Map.IM.Data.DAL.Queries.Support.AbstractQueryTable[] { tableFB },
+					Autodesk.Map.IM.Data.DAL.Queries.QTable featureTable = new Autodesk.Map.IM.Data.DAL.Queries.QTable(fLine, "f");
+					Autodesk.Map.IM.Data.DAL.Queries.QTable perimeterTable = new Autodesk.Map.IM.Data.DAL.Queries.QTable("TB_JOB_PERIMETER", "p");
+					foreach (Feature feature in fLine.GetFeatures(featureTable, new Autodesk.Map.IM.Data.DAL.Queries.Support.AbstractQueryTable[] { perimeterTable },
 							Autodesk.Map.IM.Data.DAL.Queries.Condition.Inside(
-							new Autodesk.Map.IM.Data.DAL.Queries.QField(tableFA, "GEOM"),
-							new Autodesk.Map.IM.Data.DAL.Queries.QField(tableFB, "GEOM")) &
-						(new Autodesk.Map.IM.Data.DAL.Queries.QField(tableFB, "ID") == jobPerimeter.ID),
+							new Autodesk.Map.IM.Data.DAL.Queries.QField(featureTable, "GEOM"),
+							new Autodesk.Map.IM.Data.DAL.Queries.QField(perimeterTable, "GEOM")) &
+						(new Autodesk.Map.IM.Data.DAL.Queries.QField(perimeterTable, "ID") == jobPerimeter.ID),
 						new Autodesk.Map.IM.Data.DAL.Queries.OrderByExpression[] { }))
 					{
 						surfaceFeaturesSelected.Add(feature);
@@ -331,7 +331,7 @@ namespace Autodesk.Map.IM.Reports.SurfaceDefinition
 				{
 					if (fLine.Dimensions == 2)
 					{
-						Autodesk.Map.IM.Data.DAL.Queries.QField cCond = new Autodesk.Map.IM.Data.DAL.Queries.QField("GEOM");
+						Autodesk.Map.IM.Data.DAL.Queries.QField geomField = new Autodesk.Map.IM.Data.DAL.Queries.QField("GEOM");
 						Autodesk.Map.IM.Graphic.Geometry geometry = ggPFCSurface.SelectedGeometry;
 						// Polygon selection keeps features inside, equal to, covered by or on the
 						// boundary of the picked area.
@@ -340,7 +340,7 @@ namespace Autodesk.Map.IM.Reports.SurfaceDefinition
 						mask.Equal = true;
 						mask.CoveredBy = true;
 						mask.On = true;
-						foreach (Feature feature in fLine.GetFeatures(Autodesk.Map.IM.Data.DAL.Queries.Condition.SpatialRelates(cCond, geometry, mask), new Autodesk.Map.IM.Data.DAL.Queries.OrderByExpression[] { }))
+						foreach (Feature feature in fLine.GetFeatures(Autodesk.Map.IM.Data.DAL.Queries.Condition.SpatialRelates(geomField, geometry, mask), new Autodesk.Map.IM.Data.DAL.Queries.OrderByExpression[] { }))
 						{
 							surfaceFeaturesSelected.Add(feature);
 						}
@@ -479,13 +479,11 @@ namespace Autodesk.Map.IM.Reports.SurfaceDefinition
 			}
 			this.LoadJobs();	
 
-			Autodesk.Map.IM.Forms.Report.Reports printDefTables = this.mDoc.ReportEngine.Reports("SURFACE_DEFINITION");
+			Autodesk.Map.IM.Forms.Report.Reports surfaceReports = this.mDoc.ReportEngine.Reports("SURFACE_DEFINITION");
 			// Reports are shown sorted by caption, the text the combo box displays.
-			System.Collections.Generic.List<cmbItemReport> lstCmbItemReport = printDefTables.Cast<Autodesk.Map.IM.Forms.Report.Report>().Select(report => new cmbItemReport(report.Name, report.Caption)).ToList();
+			System.Collections.Generic.List<cmbItemReport> lstCmbItemReport = surfaceReports.Cast<Autodesk.Map.IM.Forms.Report.Report>().Select(report => new cmbItemReport(report.Name, report.Caption)).ToList();
 			lstCmbItemReport.Sort((r1,r2) => r1.ReportCaption.CompareTo(r2.ReportCaption));
-				object[] cmbItems = lstCmbItemReport.ToArray();
-				System.Windows.Forms.ComboBox.ObjectCollection items = this.cmbReport.Items;
-				items.AddRange(cmbItems);
+			this.cmbReport.Items.AddRange(lstCmbItemReport.ToArray());
 
 			if (this.cmbReport.Items.Count > 0)
 			{
@@ -509,7 +507,6 @@ namespace Autodesk.Map.IM.Reports.SurfaceDefinition
 		{
 			System.Collections.IDictionary jobsNotInFinalState = new System.Collections.Hashtable();
 			this.GetJobsNotInFinalState(jobsNotInFinalState);
-			System.Collections.IEnumerable jobs = this.mDoc.Connection.Jobs;
 			// Job 1 is listed first and preselected when present. It is also added again by the
 			// loop below if it is not in a final state.
 			if (this.mDoc.Connection.Jobs.Contains(1L))
@@ -518,7 +515,7 @@ namespace Autodesk.Map.IM.Reports.SurfaceDefinition
 				this.cmbJob.Items.Add(generalJob);
 				this.cmbJob.SelectedIndex = 0;
 			}
-			foreach (Autodesk.Map.IM.Data.Jobs3.Job job in jobs)
+			foreach (Autodesk.Map.IM.Data.Jobs3.Job job in this.mDoc.Connection.Jobs)
 			{
 				if (jobsNotInFinalState.Contains(job.ID))
 				{
