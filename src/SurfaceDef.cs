@@ -287,9 +287,9 @@ namespace  Autodesk.Map.IM.Reports.SurfaceDefinition
 					mArrayPointFeatures.AddRange(features);	
 				}
 
-				foreach(LineStringAttributes lineString in mArrayLineStringAttributes)
+				foreach(LineStringAttributes attributes in mArrayLineStringAttributes)
 				{
-					if(lineString.FIDPoint == 0)
+					if(attributes.FIDPoint == 0)
 					{
 						foreach(Autodesk.Map.IM.Data.Feature pointFeature in mArrayPointFeatures)
 						{
@@ -297,15 +297,15 @@ namespace  Autodesk.Map.IM.Reports.SurfaceDefinition
 							Point2D point2D = pointGeometry.ToPoint2D();
 							// The match tolerance comes from the point class being searched, so it
 							// can differ between passes.
-							if(point2D.Equals(lineString.Vertex,Tolerance.CreateFromSDOTolerance(pointFC.SDOTolerance)))
+							if(point2D.Equals(attributes.Vertex,Tolerance.CreateFromSDOTolerance(pointFC.SDOTolerance)))
 							{
-								lineString.FIDPoint = pointFeature.FID;
+								attributes.FIDPoint = pointFeature.FID;
 								break;
 							}														
 						}
 						// A single unmatched vertex makes the loop try the next class, until all
 						// are matched or classes run out.
-						if(lineString.FIDPoint == 0)
+						if(attributes.FIDPoint == 0)
 						{
 							foundPoints = false;
 						}	
